@@ -50,12 +50,12 @@ namespace UpdateManager.Tests
                         writer.Write(namesAndTexts[i + 1]);
         }
 
-        private void WritePackages(int version)
+        private void WritePackages(int version, params string[] sqlNamesAndTexts)
         {
             Zip($"pops/{version}/FILES.zip", "POPs.config", "new", "Reports/Sales.rpt", "report");
             Zip($"pops/{version}/POPS.zip", "POPsRestaurant.exe", "pops");
             Zip($"mea/{version}/MEA.zip", "MEA.dll", "mea");
-            Zip($"sqlqueries/{version}/SQL.zip");
+            Zip($"sqlqueries/{version}/SQL.zip", sqlNamesAndTexts);
             File.WriteAllText(Path.Combine(host, "mea", "POPsRestaurantMEA.exe"), "runner");
         }
 
@@ -122,6 +122,20 @@ namespace UpdateManager.Tests
             Assert.Equal(Logic.ErrorHandler.UnknownError, events.Last().Kind);
             Assert.DoesNotContain(events, e => Logic.SuccessHandler.UpdateInstalled.Equals(e.Kind));
             Assert.False(File.Exists(Path.Combine(pops, "POPs.config")));
+        }
+
+        [Fact]
+        public void Update_WhenTheDatabaseCannotBeReached_IsUnknownError()
+        {
+            WritePackages(3050100, "1.sql", "UPDATE Settings SET Version = 3050100");
+            File.WriteAllLines(Path.Combine(pops, "PosGlobal.ini"), new[] { "Server=localhost", "Database=POPs", "User=sa", "Password=pops" });
+            var logic = NewLogic();
+            logic.FindUpdate(3050012);
+
+            logic.Update_Process();
+
+            Assert.Equal(Logic.ErrorHandler.UnknownError, events.Last().Kind);
+            Assert.DoesNotContain(events, e => Logic.SuccessHandler.UpdateInstalled.Equals(e.Kind));
         }
     }
 }

@@ -6,16 +6,14 @@ namespace POPs_UpdateMiddleEast.Classes
     {
         public static void ExecuteQuery(string server, string db, string username, string password, string query)
         {
-            try
+            using (SqlConnection sql_cnn = new SqlConnection("data source=" + server + ";database="+ db + ";USER ID=" + username + ";PASSWORD=" + password))
             {
-                SqlConnection sql_cnn = new SqlConnection();
-                sql_cnn = new SqlConnection("data source=" + server + ";database="+ db + ";USER ID=" + username + ";PASSWORD=" + password);
                 sql_cnn.Open();
-                SqlCommand command;
-                command = new SqlCommand(query, sql_cnn);
-                command.ExecuteNonQuery();
+                using (SqlCommand command = new SqlCommand(query, sql_cnn))
+                {
+                    command.ExecuteNonQuery();
+                }
             }
-            catch { }
         }
     }
 }
