@@ -300,13 +300,13 @@ namespace POPs_UpdateMiddleEast
         private void ICON1_MouseDown_1(object sender, MouseButtonEventArgs e)
         {
             var input = Interaction.InputBox("Enter version number", "", "");
-            if (string.IsNullOrEmpty(input))
+            if (!int.TryParse(input, out int version))
             {
                 MainWindow.customVersion = null;
                 return;
             }
-            MainWindow.customVersion = new int?(int.Parse(input.ToString()));
-            lbl_LocalVersion.Text = MainWindow.customVersion.ToString().Insert(1, ".").Insert(3, ".").Insert(5, ".");
+            MainWindow.customVersion = new int?(version);
+            lbl_LocalVersion.Text = version.ToString("D7").Insert(1, ".").Insert(3, ".").Insert(5, ".");
         }
 
     }
