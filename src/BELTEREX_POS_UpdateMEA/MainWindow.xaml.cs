@@ -123,7 +123,7 @@ namespace POPs_UpdateMiddleEast
                         checkforupdate_progress.Visibility = Visibility.Hidden;
                         updateButton.Content = "Update Now";
                         txtBlock_newFeatures.Text = ((string[])arg2)[1];
-                        Top = System.Windows.SystemParameters.PrimaryScreenHeight/2 - (357);
+                        Top = System.Windows.SystemParameters.PrimaryScreenHeight/2 - 357;
                         this.BeginStoryboard(this.Resources["ShowNew"] as Storyboard);
 
                         if (!App.AutoUpdate)
@@ -228,12 +228,12 @@ namespace POPs_UpdateMiddleEast
                         return;
                     }
                     
-                    method = new ThreadStart(logic.Update_Process);
+                    method = logic.Update_Process;
                     isRunning = true;
                 }
                 else 
                 {
-                    method = new ThreadStart(logic.CheckForUpdate_Process);
+                    method = logic.CheckForUpdate_Process;
                 }
 
                 new Thread(method) { IsBackground = true }.Start();
@@ -305,7 +305,7 @@ namespace POPs_UpdateMiddleEast
                 MainWindow.customVersion = null;
                 return;
             }
-            MainWindow.customVersion = new int?(version);
+            MainWindow.customVersion = version;
             lbl_LocalVersion.Text = version.ToString("D7").Insert(1, ".").Insert(3, ".").Insert(5, ".");
         }
 
