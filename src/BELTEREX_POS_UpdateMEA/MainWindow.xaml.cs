@@ -78,21 +78,21 @@ namespace POPs_UpdateMiddleEast
             this.updateButton.Visibility = Visibility.Hidden;
             this.closeButton1.Visibility = Visibility.Hidden;
 
-            logic.Success += (a, o) => Dispatcher.Invoke(new Action(() =>
+            logic.Success += (result, data) => Dispatcher.Invoke(new Action(() =>
             {
-                if (a == Logic.SuccessHandler.UpdateFound)
+                if (result == Logic.SuccessHandler.UpdateFound)
                 {
                     new Thread(logic.Update_Process) { IsBackground = true }.Start();
                     isRunning = true;
                 }
-                else if (a == Logic.SuccessHandler.UpdateInstalled)
+                else if (result == Logic.SuccessHandler.UpdateInstalled)
                 {
                     Process.Start(PathHelper.GetPOPsExecutablePath());
                     Application.Current.Shutdown();
                 }
             }));
 
-            logic.Error += (o, e) => Dispatcher.Invoke(new Action(() =>
+            logic.Error += (error, data) => Dispatcher.Invoke(new Action(() =>
             {
                 Process.Start(PathHelper.GetPOPsExecutablePath());
                 Application.Current.Shutdown();
@@ -101,28 +101,28 @@ namespace POPs_UpdateMiddleEast
             new Thread(logic.CheckForUpdate_Process) { IsBackground = true }.Start();
         }
 
-        private void Logic_StatusChanged(string obj)
+        private void Logic_StatusChanged(string status)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.statusTextBlock.Text = obj;
+                this.statusTextBlock.Text = status;
             }));
         }
 
-        private void Logic_Success(Logic.SuccessHandler arg1, object arg2)
+        private void Logic_Success(Logic.SuccessHandler result, object data)
         {
             Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    if (arg1 == Logic.SuccessHandler.UpdateFound)
+                    if (result == Logic.SuccessHandler.UpdateFound)
                     {
-                        string version = ((string[])arg2)[0];
+                        string version = ((string[])data)[0];
                         version = version.Insert(1, ".").Insert(3, ".").Insert(5, ".");
                         whatsNewBorder.Visibility = Visibility.Visible;
                         newUpdateAvalibleBrdr.Visibility = Visibility.Visible;
                         newUpdateText.Text = "Version " + version + " Is Available";
                         checkforupdate_progress.Visibility = Visibility.Hidden;
                         updateButton.Content = "Update Now";
-                        txtBlock_newFeatures.Text = ((string[])arg2)[1];
+                        txtBlock_newFeatures.Text = ((string[])data)[1];
                         Top = System.Windows.SystemParameters.PrimaryScreenHeight/2 - 357;
                         this.BeginStoryboard(this.Resources["ShowNew"] as Storyboard);
 
@@ -132,30 +132,30 @@ namespace POPs_UpdateMiddleEast
                         }
                         updateFound = true;
                     }
-                    else if (arg1 == Logic.SuccessHandler.CheckForUpdateStart)
+                    else if (result == Logic.SuccessHandler.CheckForUpdateStart)
                     {
                         checkforupdate_progress.Visibility = Visibility.Visible;
 
                         this.BeginStoryboard(this.Resources["Storyboard1"] as Storyboard);
                     }
-                    else if (arg1 == Logic.SuccessHandler.UpdateStart)
+                    else if (result == Logic.SuccessHandler.UpdateStart)
                     {
                         downloadUpdate_progress.Visibility = Visibility.Visible;
                     }
-                    else if (arg1 == Logic.SuccessHandler.UpdateInstalled)
+                    else if (result == Logic.SuccessHandler.UpdateInstalled)
                     {
                         downloadUpdate_progress.Visibility = Visibility.Hidden;
                         updateCompleteBorder.Visibility = Visibility.Visible;
                     }
-                    else if (arg1 == Logic.SuccessHandler.License)
+                    else if (result == Logic.SuccessHandler.License)
                     {
                         upgradeSubscriptionExpire.Visibility = Visibility.Visible;
-                        lbl_expUpgrade.Text = arg2.ToString();
+                        lbl_expUpgrade.Text = data.ToString();
                     }
                 }));
         }
 
-        private void Logic_Error(Logic.ErrorHandler arg1, object arg2)
+        private void Logic_Error(Logic.ErrorHandler error, object data)
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -164,18 +164,18 @@ namespace POPs_UpdateMiddleEast
                 downloadUpdate_progress.Visibility = Visibility.Hidden;
                 checkforupdate_progress.Visibility = Visibility.Hidden;
 
-                if (arg1 == Logic.ErrorHandler.UpdateNotFound)
+                if (error == Logic.ErrorHandler.UpdateNotFound)
                 {
                     updateButton.Visibility = Visibility.Hidden;
                     updateCompleteBorder.Visibility = Visibility.Visible;
                     txtComplete.Text = "You are using the latest version";
                 }
-                else if(arg1 == Logic.ErrorHandler.LicenseCannotMakeUpdate)
+                else if(error == Logic.ErrorHandler.LicenseCannotMakeUpdate)
                 {
                     RenewSubscribe r_Dialog = new RenewSubscribe();
                     r_Dialog.ShowDialog();
                 }
-                else if (arg1 == Logic.ErrorHandler.LicenseNotFound)
+                else if (error == Logic.ErrorHandler.LicenseNotFound)
                 {
                     string posDescription = "Your POPs Restaurant is not licensed or expired";
                     if (clsConfig.appType == clsConfig.AppType.PopsRetailUSA)
@@ -185,32 +185,32 @@ namespace POPs_UpdateMiddleEast
                     RenewSubscribe r_Dialog = new RenewSubscribe();
                     r_Dialog.ShowDialog();
                 }
-                else if (arg1 == Logic.ErrorHandler.Unknown)
+                else if (error == Logic.ErrorHandler.Unknown)
                 {
                     MessageBox.Show("PosGlobal.ini is not found, Please launch POPs to create it", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                else if (arg1 == Logic.ErrorHandler.LicneseCheckUnknownError)
+                else if (error == Logic.ErrorHandler.LicneseCheckUnknownError)
                 {
                     MessageBox.Show("Cannot checking license from Web Service\n\rPlease contact with technical support ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     RenewSubscribe r_Dialog = new RenewSubscribe();
                     r_Dialog.ShowDialog();
                 }
-                else if (arg1 == Logic.ErrorHandler.UnknownError)
+                else if (error == Logic.ErrorHandler.UnknownError)
                 {
-                    if (arg2 != null)
-                        MessageBox.Show(arg2.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                    if (data != null)
+                        MessageBox.Show(data.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     else
                         MessageBox.Show("Unknown Error\n\rCheck your internet connection or maybe the server is under maintenance ", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }));
         }
 
-        private void Logic_ProgressChanged(double arg1, double arg2)
+        private void Logic_ProgressChanged(double fileProgress, double updateProgress)
         {
             Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    prg1.Value = arg1;
-                    prg2.Value = arg2;
+                    prg1.Value = fileProgress;
+                    prg2.Value = updateProgress;
                 }));
         }
 
