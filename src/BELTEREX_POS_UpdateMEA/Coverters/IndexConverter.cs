@@ -10,8 +10,8 @@ namespace POPs_UpdateMiddleEast.Coverters
     {
         public object Convert(object value, Type TargetType, object parameter, CultureInfo culture)
         {
-            var o = (ListViewItem)value;
-            return ((ItemsControl.ItemsControlFromItemContainer(o) as ListView).ItemContainerGenerator.IndexFromContainer(o) + 1).ToString();
+            var item = (ListViewItem)value;
+            return ((ItemsControl.ItemsControlFromItemContainer(item) as ListView).ItemContainerGenerator.IndexFromContainer(item) + 1).ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
